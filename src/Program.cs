@@ -31,6 +31,7 @@ namespace MelreRel
                 startInfo.FileName = "schtasks.exe";
                 startInfo.WorkingDirectory = PathRoot1;
                 startInfo.RedirectStandardError = true;
+                startInfo.RedirectStandardOutput = true;
                 startInfo.UseShellExecute = false;
                 // The relative file name is resolved against WorkingDirectory, so it must match
                 // File1, and XML() must have saved the copy to PathRoot1 before this runs.
@@ -39,8 +40,9 @@ namespace MelreRel
                 process.StartInfo = startInfo;
                 process.Start();
 
-                // Only standard error is redirected, and it is read to its end before the result
-                // is checked.
+                // schtasks reports success on standard output and errors on standard error; both are
+                // read to their end before the result is checked.
+                TEST += process.StandardOutput.ReadToEnd();
                 using (StreamReader errorObject = process.StandardError)
                 {
                     
@@ -48,7 +50,7 @@ namespace MelreRel
                         TEST += errorFeedback;
                 }
 
-                Console.WriteLine(TEST); //error hier ausgegeben
+                Console.WriteLine(TEST); //Ausgabe und error hier ausgegeben
                 //test auf Erfolgreich, bei Misserfolg löschen der XML-Kopie
                 if (!TEST.Contains("ERFOLGREICH"))
                 {
