@@ -70,9 +70,9 @@ namespace MelreRel
         {
             string serialNumber = string.Empty; // wird auf leeren String gesetzt
             var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_SystemEnclosure"); //greift auf die Daten im Betriebssystem zu.
-            // With several enclosures the last serial number wins; with none it stays empty, and
-            // the placeholders are then replaced by an empty string.
-            foreach (ManagementObject obj in searcher.Get()) { serialNumber = obj["SerialNumber"].ToString(); } //liest die Seriennummer des Gehäuses aus den WMI-Daten des Rechners aus.
+            // With several enclosures the last serial number wins; with none, or none reported, it is
+            // empty, and the placeholders are then replaced by an empty string.
+            foreach (ManagementObject obj in searcher.Get()) { serialNumber = Convert.ToString(obj["SerialNumber"]); } //liest die Seriennummer des Gehäuses aus den WMI-Daten des Rechners aus.
 
             //load XML
             XmlDocument document = new XmlDocument();

@@ -1,6 +1,7 @@
 // Stand-in for WMI (System.Management), which exists only on Windows.
 // "SELECT * FROM <class>" in <scope> reads the folder $WMI_REPOSITORY/<scope, with \ as />/<class>:
-// each file there is one instance, in file-name order, and each line Property=Value is one property.
+// each file there is one instance, in file-name order, and each line Property=Value is one property;
+// a property without a line is null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,7 +44,7 @@ namespace System.Management
 
         public object this[string propertyName]
         {
-            get { return Properties[propertyName]; }
+            get { return Properties.GetValueOrDefault(propertyName); }
         }
     }
 }

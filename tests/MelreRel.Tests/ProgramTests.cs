@@ -27,7 +27,7 @@ namespace MelreRel.Tests
             string enclosures = Path.Combine(folder, "wmi/root/CIMV2/Win32_SystemEnclosure");
             Directory.CreateDirectory(enclosures);
             for (int i = 0; i < serialNumbers.Length; i++)
-                File.WriteAllText(Path.Combine(enclosures, i.ToString()), "SerialNumber=" + serialNumbers[i] + "\n");
+                File.WriteAllText(Path.Combine(enclosures, i.ToString()), serialNumbers[i] == null ? "" : "SerialNumber=" + serialNumbers[i] + "\n");
 
             ProcessStartInfo startInfo = new ProcessStartInfo("dotnet", Path.Combine(Built, "MelreRel.dll"));
             startInfo.WorkingDirectory = folder;
@@ -62,6 +62,16 @@ namespace MelreRel.Tests
             Assert.Contains("<UserId>SN2</UserId>", copy);
             Assert.Contains("ERFOLGREICH", run.Output);
             Assert.Equal(0, run.ExitCode);
+        }
+
+        [Fact]
+        public void RegistersCopyWithoutSerialNumber()
+        {
+            var run = Run(File.ReadAllText(Path.Combine(Built, "OBMENO-Pilot.xml")), new string[] { null });
+
+            string copy = File.ReadAllText(Path.Combine(run.Folder, PathRoot1, "OBMENO-Pilot1.xml"));
+            Assert.DoesNotContain("Computer", copy);
+            Assert.Contains("ERFOLGREICH", run.Output);
         }
 
         [Fact]
