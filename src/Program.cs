@@ -45,9 +45,7 @@ namespace MelreRel
                 TEST += process.StandardOutput.ReadToEnd();
                 using (StreamReader errorObject = process.StandardError)
                 {
-                    
-                        string errorFeedback = errorObject.ReadToEnd();
-                        TEST += errorFeedback;
+                    TEST += errorObject.ReadToEnd();
                 }
 
                 Console.WriteLine(TEST); //Ausgabe und error hier ausgegeben
