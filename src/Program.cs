@@ -35,7 +35,7 @@ namespace MelreRel
                 startInfo.UseShellExecute = false;
                 // The relative file name is resolved against WorkingDirectory, so it must match
                 // File1, and XML() must have saved the copy to PathRoot1 before this runs.
-                startInfo.Arguments = "/Create /XML " + "OBMENO-Pilot1.xml" + " /tn OBMENO-Pilot";
+                startInfo.Arguments = "/Create /XML " + File1 + " /tn OBMENO-Pilot";
 
                 process.StartInfo = startInfo;
                 process.Start();
